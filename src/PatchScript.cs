@@ -3805,7 +3805,16 @@ public class PatchScript : MonoBehaviour {
 
     public void SelectGamePath()
     {
-         
+        OpenFileBrowser(LoadFileUsingPath);
+    }
+
+    void OpenFileBrowser(Action<string> selected)
+    {
+        GameObject browser = Instantiate(FileBrowserPrefab) as GameObject;
+        browser.transform.SetParent(MainCanvas.transform, false);
+        browser.name = "FileBrowser";
+        browser.transform.Find("Select").gameObject.GetComponent<Button>().onClick.AddListener(() => { selected(browser.transform.Find("Path").gameObject.GetComponent<InputField>().text); Destroy(browser); });
+        browser.SetActive(true);
     }
 
 
@@ -3872,7 +3881,7 @@ public class PatchScript : MonoBehaviour {
 
     public void SelectDemoFile()
     {
-        
+        OpenFileBrowser(LoadDemoFile);
     }
 
     public void LoadDemoFile(string path)
