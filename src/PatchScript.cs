@@ -1095,7 +1095,8 @@ public class PatchScript : MonoBehaviour {
 
                 string newurl = macurls[newint].ToString();
                 downloadName = Path.GetFileName(newurl);
-                macurls.Remove(newint);
+                macurls[newint] = macurls[macurls.Count - 1];
+                macurls.Remove(macurls.Count - 1);
 
                 playButtonType = 1;
                 smallText = "Downloading File " + downloadName;
@@ -1127,7 +1128,8 @@ public class PatchScript : MonoBehaviour {
 
                 string newurl = selfurls[newint].ToString();
                 downloadName = Path.GetFileName(newurl);
-                selfurls.Remove(newint);
+                selfurls[newint] = selfurls[selfurls.Count - 1];
+                selfurls.Remove(selfurls.Count - 1);
 
                 playButtonType = 1;
                 smallText = "Downloading File " + downloadName;
