@@ -1849,6 +1849,7 @@ public class PatchScript : MonoBehaviour {
             UnityEngine.Debug.Log("Error With Manifest " + manifest_default);
             process_phase = 6;
             StopAllCoroutines();
+            return;
         }
 
         XmlNodeList rootNode= xmlDoc.GetElementsByTagName("label");
@@ -1931,7 +1932,7 @@ public class PatchScript : MonoBehaviour {
             {
                 launch_order = i;
 				loc = i;
-                loc = items_to_find[i];
+                loc = items_to_find.IndexOf(i);
 
                 if (launchers[i].Attributes["exec"] != null)
                 {
@@ -2058,7 +2059,7 @@ public class PatchScript : MonoBehaviour {
                     launch_order = i;
                     dev_loc = i;
 
-                    dev_loc = dev_items_to_find[i];
+                    dev_loc = dev_items_to_find.IndexOf(i);
 
                     if (launchers_dev[i].Attributes["exec"] != null)
                     {

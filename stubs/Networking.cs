@@ -18,8 +18,8 @@ namespace UnityEngine.Networking
 {
     public class DownloadHandler
     {
-        public byte[] data { get; internal set; }
-        public string text => data == null ? "" : System.Text.Encoding.UTF8.GetString(data);
+        public byte[] data { get; internal set; } = new byte[0];
+        public string text => System.Text.Encoding.UTF8.GetString(data);
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
