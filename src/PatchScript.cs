@@ -2428,6 +2428,7 @@ public class PatchScript : MonoBehaviour {
                 }
                 if (file_size == "0")
                 {
+                    process_this = false;
 					if (File.Exists(cohPath + "/" + fileList[i].Attributes["name"].Value.Replace("\\", "/")))
 					{
 						try
