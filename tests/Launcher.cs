@@ -111,12 +111,13 @@ public sealed class Launcher : IDisposable
     public void Until(Func<bool> done, string what)
     {
         Stopwatch watch = Stopwatch.StartNew();
-        while (!done())
+        do
         {
             if (watch.Elapsed.TotalSeconds > 30) throw new TimeoutException("waiting for " + what + "; last status: " + Status + "\n" + string.Join("\n", player.output.Skip(Math.Max(0, player.output.Count - 40))));
             player.Frame(1 / 60.0);
             Thread.Sleep(2);
         }
+        while (!done());
     }
 
     public void Frames(int count)

@@ -1,0 +1,75 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 5, 6, 7 and 13: play, launcher selection, the per-entry command line and demo files.
+public class PlayTests
+{
+    static Launcher Ready()
+    {
+        Launcher l = new Launcher();
+        l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\" params=\"-a\">A</launch><launch exec=\"b.exe\" params=\"-b\">B</launch>"));
+        return l;
+    }
+
+    [Fact]
+    public void PlayRunsTheSelectedEntryThroughWineWithItsSavedCommandLine()
+    {
+        using (Launcher l = Ready())
+        {
+            string wine = l.Recorder("wine", l.root);
+            PlayerPrefs.SetString("winePath", wine.Replace(".log", ""));
+            l.Start();
+            l.Do("click GameScrollContent/1/TextButton");
+            Assert.Equal(new[] { false, true }, Enumerable.Range(0, 2).Select(i => l.player.Find("GameScrollContent/" + i + "/Selected").activeSelf));
+            Assert.Equal("1", PlayerPrefs.GetString("last_selected_launcher"));
+
+            l.Do("click GameScrollContent/1/CommandButton");
+            l.Do("type CommandLineInput -window 1");
+            l.Do("call CommandLineSaveWindow");
+            Assert.Contains("command=\"-window 1\"", File.ReadAllText(Path.Combine(Application.persistentDataPath, "islandrum_commandline.xml")));
+            l.Do("click GameScrollContent/0/CommandButton");
+            Assert.Equal("", l.player.Find("CommandLineInput").GetComponent<UnityEngine.UI.InputField>().text);
+            l.Do("call CommandLineCloseWindow");
+
+            l.Do("call MenuClick rescan");
+            l.Until("Ready To Play");
+            l.Frames(2);
+            Assert.True(l.player.Find("GameScrollContent/1/Selected").activeSelf);
+            l.Do("click GameScrollContent/1/CommandButton");
+            Assert.Equal("-window 1", l.player.Find("CommandLineInput").GetComponent<UnityEngine.UI.InputField>().text);
+            l.Do("call PlayClickedInterrupt");
+            Assert.Equal(l.game + "/b.exe -b -window 1\n", l.Recorded(wine));
+            Assert.True(File.Exists(Path.Combine(l.game, "islandrum.sh")));
+        }
+    }
+
+    [Fact]
+    public void PlayWhileBusyHaltsThenExits()
+    {
+        using (Launcher l = Ready())
+        {
+            l.Start("Checking For Update");
+            l.Do("call PlayClickedInterrupt");
+            l.Frames(1);
+            Assert.Equal("Processing Halted", l.Status);
+            l.Do("call PlayClickedInterrupt");
+            Assert.True(EngineLoop.quitRequested);
+        }
+    }
+
+    [Fact]
+    public void ADemoFilePlaysInTheFirstEntrysClient()
+    {
+        using (Launcher l = Ready())
+        {
+            string wine = l.Recorder("wine");
+            l.Start();
+            l.Do("call MenuClick launchdemo");
+            l.Do("type FileBrowser/Path /demos/fight.cohdemo");
+            l.Do("click FileBrowser/Select");
+            Assert.Equal(l.game + "//a.exe -a -demoplay /demos/fight.cohdemo -disable2d 1\n", l.Recorded(wine));
+        }
+    }
+}
