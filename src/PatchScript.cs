@@ -513,7 +513,7 @@ public class PatchScript : MonoBehaviour {
                 manifest_url = null;
                 if (validmanifest)
                 {
-                    manifest_list.Add(int.Parse(rootNode[i].Attributes["id"].Value), m);
+                    manifest_list.Add(manifest_list.Count, m);
                 }
 
                 Vector2 this_size = Vector2.zero;
