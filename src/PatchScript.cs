@@ -860,6 +860,7 @@ public class PatchScript : MonoBehaviour {
 
     void DeleteCacheAll()
     {        
+        manifest_md5 = "";
         manifest_cache = null;
         manifest_cache = new Hashtable();
 
@@ -3617,7 +3618,7 @@ public class PatchScript : MonoBehaviour {
 					writerx.Write(shcontents);
 					writerx.Close();
 					stream = null;
-					Process.Start("chmod", "+x " + cohPath + "islandrum.sh");
+					Process.Start("chmod", "+x " + cohPath + "islandrum.sh").WaitForExit();
 
 					proc.StartInfo.FileName = "/bin/sh";
 					proc.StartInfo.Arguments = "-c " + cohPath + "islandrum.sh";
@@ -3771,7 +3772,7 @@ public class PatchScript : MonoBehaviour {
                 writerx.Write(shcontents);
                 writerx.Close();
                 stream = null;
-                Process.Start("chmod", "+x " + cohPath + "islandrum.sh");
+                Process.Start("chmod", "+x " + cohPath + "islandrum.sh").WaitForExit();
 
                 proc.StartInfo.FileName = "/bin/sh";
                 proc.StartInfo.Arguments = "-c " + cohPath + "islandrum.sh";

@@ -108,6 +108,13 @@ public sealed class Launcher : IDisposable
     // Runs frames until the status shows, or the condition holds, within a bound.
     public void Until(string status) => Until(() => Status == status, "status " + status);
 
+    // After a rescan: the status first moves away from what it shows, then comes back to it.
+    public void Again(string status)
+    {
+        Until(() => Status != status, "a change");
+        Until(status);
+    }
+
     public void Until(Func<bool> done, string what)
     {
         Stopwatch watch = Stopwatch.StartNew();

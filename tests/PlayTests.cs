@@ -34,7 +34,7 @@ public class PlayTests
             l.Do("call CommandLineCloseWindow");
 
             l.Do("call MenuClick rescan");
-            l.Until("Ready To Play");
+            l.Again("Ready To Play");
             l.Frames(2);
             Assert.True(l.player.Find("GameScrollContent/1/Selected").activeSelf);
             l.Do("click GameScrollContent/1/CommandButton");
