@@ -17,7 +17,9 @@ namespace UnityEngine
     public static class Application
     {
         // The OS this runs on; a host may set OSXPlayer so that the macOS branches run.
-        public static RuntimePlatform platform =
+        public static RuntimePlatform platform = HostPlatform;
+
+        internal static RuntimePlatform HostPlatform =>
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
             RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 

@@ -235,6 +235,8 @@ namespace UnityEngine
             roots.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
             frame = 0; clock = 0; quitRequested = false;
             PlayerPrefs.prefs = null;
+            Application.platform = Application.HostPlatform;
+            SystemInfo.operatingSystem = Environment.OSVersion.ToString();
             Time.timeScale = 1f;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -149,6 +150,24 @@ public sealed class Launcher : IDisposable
         Until(() => File.Exists(log), log);
         Thread.Sleep(100);
         return File.ReadAllText(log);
+    }
+
+    // A zip whose one entry is an executable script, as a launcher release or a client is.
+    public static byte[] Zip(string name, string script)
+    {
+        MemoryStream ms = new MemoryStream();
+        using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
+        {
+            ZipArchiveEntry e = zip.CreateEntry(name);
+            e.GetType().GetProperty("ExternalAttributes").SetValue(e, unchecked((int)(0x81EDu << 16)));
+            using (StreamWriter w = new StreamWriter(e.Open())) w.Write(script);
+        }
+        byte[] z = ms.ToArray();
+        for (int i = 0; i + 5 < z.Length; i++)
+        {
+            if (z[i] == 'P' && z[i + 1] == 'K' && z[i + 2] == 1 && z[i + 3] == 2) z[i + 5] = 3; // made on Unix: unzip keeps the mode
+        }
+        return z;
     }
 
     public string Game(string name) => File.ReadAllText(Path.Combine(game, name));

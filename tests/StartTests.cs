@@ -1,5 +1,4 @@
 using System.IO;
-using System.IO.Compression;
 using UnityEngine;
 using Xunit;
 
@@ -37,24 +36,6 @@ public class StartTests
         }
     }
 
-    // A zip whose one entry is an executable script, as a launcher release is.
-    static byte[] Release(string name, string script)
-    {
-        MemoryStream ms = new MemoryStream();
-        using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
-        {
-            ZipArchiveEntry e = zip.CreateEntry(name);
-            e.GetType().GetProperty("ExternalAttributes").SetValue(e, unchecked((int)(0x81EDu << 16)));
-            using (StreamWriter w = new StreamWriter(e.Open())) w.Write(script);
-        }
-        byte[] z = ms.ToArray();
-        for (int i = 0; i + 5 < z.Length; i++)
-        {
-            if (z[i] == 'P' && z[i + 1] == 'K' && z[i + 2] == 1 && z[i + 3] == 2) z[i + 5] = 3; // made on Unix: unzip keeps the mode
-        }
-        return z;
-    }
-
     [Fact]
     public void ANewerLauncherIsDownloadedCheckedUnzippedAndStarted()
     {
@@ -63,7 +44,7 @@ public class StartTests
             string app = Directory.GetCurrentDirectory();
             File.WriteAllText(Path.Combine(app, "Island Rum"), "old launcher");
             string log = Path.Combine(l.root, "new.log");
-            byte[] zip = Release("Island Rum", "#!/bin/sh\necho \"started\" >> \"" + log + "\"\n");
+            byte[] zip = Launcher.Zip("Island Rum", "#!/bin/sh\necho \"started\" >> \"" + log + "\"\n");
             string bad = l.Put("bad.zip", "not the release");
             string good = l.Put("IslandRum.zip", zip);
             l.Put("update.xml", Launcher.Update("2.0.0").Replace("md5=\"0\" version=\"2.0.0\"></launcher>",
