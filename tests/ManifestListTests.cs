@@ -48,14 +48,20 @@ public class ManifestListTests
         }
     }
 
+    // A saved manifest list: the manifests' names and URLs, the last one chosen.
+    static void SaveList(params string[] manifests)
+    {
+        string xml = "<manifest_list>";
+        for (int i = 0; i < manifests.Length; i += 2) xml += "<manifest id=\"" + i / 2 + "\" name=\"" + manifests[i] + "\" url=\"" + manifests[i + 1] + "\"></manifest>";
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "islandrum_manifests.xml"), xml + "<default>" + (manifests.Length / 2 - 1) + "</default></manifest_list>");
+    }
+
     [Fact]
     public void AManifestOnAHostTheUpdateListDoesNotAllowIsDropped()
     {
         using (Launcher l = new Launcher())
         {
-            File.WriteAllText(Path.Combine(Application.persistentDataPath, "islandrum_manifests.xml"), "<manifest_list>" +
-                "<manifest id=\"0\" name=\"Blocked\" url=\"http://blocked.invalid/manifest.xml\"></manifest>" +
-                "<manifest id=\"1\" name=\"Allowed\" url=\"" + l.url + "manifest.xml\"></manifest><default>1</default></manifest_list>");
+            SaveList("Blocked", "http://blocked.invalid/manifest.xml", "Allowed", l.url + "manifest.xml");
             l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\">A</launch>", "Allowed"));
             l.Start();
             l.Do("call MenuClick manifest");
@@ -68,14 +74,13 @@ public class ManifestListTests
     [Fact]
     public void TheQuickMenuSwitchesToAManifest()
     {
-        using (Launcher l = TwoServers())
+        using (Launcher l = new Launcher())
         {
-            l.Do("call MenuClick manifest");
-            l.Do("type ManifestWindowURL " + l.url + "other.xml");
-            l.Do("call ManifestAdd");
-            l.Until(() => l.player.Find("ManifestWindowContent").transform.childCount == 2, "two manifests");
-            l.Do("call ManifestClose");
-
+            SaveList("First", l.url + "manifest.xml", "Second", l.url + "other.xml");
+            l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\">A</launch>", "First"));
+            l.Put("other.xml", Launcher.Manifest("<launch exec=\"b.exe\">B</launch>", "Second"));
+            l.Start();
+            Assert.Equal("Second", l.player.Text("ServerTitleText"));
             l.Do("call ManifestMenuClicked");
             l.Frames(1);
             Assert.Equal("Second", l.player.Text("ManifestMenuContent/1/TextButton"));
@@ -83,9 +88,9 @@ public class ManifestListTests
             Assert.True(l.player.Find("ManifestMenuContent/1/Selected").activeSelf);
             l.Do("exit ManifestMenuContent/1");
             Assert.False(l.player.Find("ManifestMenuContent/1/Selected").activeSelf);
-            l.Do("click ManifestMenuContent/1/TextButton");
+            l.Do("click ManifestMenuContent/0/TextButton");
             Assert.False(l.player.Find("ManifestMenu").activeSelf);
-            l.Until(() => l.Status == "Ready To Play" && l.player.Text("ServerTitleText") == "Second", "the second server");
+            l.Until(() => l.Status == "Ready To Play" && l.player.Text("ServerTitleText") == "First", "the first server");
 
             l.Do("call ManifestMenuClicked");
             l.Do("exit ManifestMenu");

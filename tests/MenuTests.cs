@@ -8,10 +8,12 @@ using Xunit;
 // and the movie link.
 public class MenuTests
 {
-    static Launcher Ready(string files = "")
+    // A manifest with one entry, a forum and, when asked, the file a.txt.
+    static Launcher Ready(bool file = false, string more = "")
     {
         Launcher l = new Launcher();
-        l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\" params=\"-a\">A</launch><forum url=\"http://forum.test/\"></forum>" + files));
+        l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\" params=\"-a\">A</launch><forum url=\"http://forum.test/\"></forum>" +
+            (file ? l.FileXml("a.txt", "a") : "") + more));
         return l;
     }
 
@@ -20,9 +22,8 @@ public class MenuTests
     [Fact]
     public void TheMainMenuRescansAndOpensTheForumAndFolders()
     {
-        using (Launcher l = Ready())
+        using (Launcher l = Ready(true))
         {
-            l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\">A</launch><forum url=\"http://forum.test/\"></forum>" + l.FileXml("a.txt", "a")));
             string opener = l.Recorder("xdg-open");
             l.Start();
             l.Do("call MainMenuClicked");
@@ -47,7 +48,7 @@ public class MenuTests
     [Fact]
     public void OptionsShowAndSaveTheSettings()
     {
-        using (Launcher l = Ready("<devlaunch exec=\"d.exe\">D</devlaunch>"))
+        using (Launcher l = Ready(false, "<devlaunch exec=\"d.exe\">D</devlaunch>"))
         {
             PlayerPrefs.SetString("winePath", "/opt/wine");
             l.Start();
@@ -75,9 +76,8 @@ public class MenuTests
     [Fact]
     public void ChoosingAGameFolderPatchesIntoItAndAnEmptyPathIsRefused()
     {
-        using (Launcher l = Ready())
+        using (Launcher l = Ready(true))
         {
-            l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\">A</launch>" + l.FileXml("a.txt", "a")));
             l.Start();
             string folder = Path.Combine(l.root, "other game");
             l.Do("call MenuClick resetpath");
@@ -139,9 +139,8 @@ public class MenuTests
     [Fact]
     public void TheDailyTimerRescansAndTheMovieLinkOpens()
     {
-        using (Launcher l = Ready())
+        using (Launcher l = Ready(true))
         {
-            l.Put("manifest.xml", Launcher.Manifest("<launch exec=\"a.exe\">A</launch>" + l.FileXml("a.txt", "a")));
             string opener = l.Recorder("xdg-open");
             l.Start();
             l.player.Frame(86400);
