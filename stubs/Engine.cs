@@ -240,9 +240,12 @@ namespace UnityEngine
             Time.timeScale = 1f;
         }
 
-        public static IEnumerable<GameObject> All()
+        public static IEnumerable<GameObject> All() => Walk(roots);
+
+        // The objects and all below them, parents before children.
+        static IEnumerable<GameObject> Walk(IEnumerable<GameObject> tops)
         {
-            Stack<Transform> todo = new Stack<Transform>(roots.Select(g => g.transform).Reverse());
+            Stack<Transform> todo = new Stack<Transform>(tops.Select(g => g.transform).Reverse());
             while (todo.Count > 0)
             {
                 Transform t = todo.Pop();
@@ -283,15 +286,13 @@ namespace UnityEngine
             if (go == null) { o.destroyed = true; return; }
             go.transform.SetParent(null, false);
             roots.Remove(go);
-            foreach (GameObject g in Subtree(go))
+            foreach (GameObject g in Walk(new[] { go }))
             {
                 g.destroyed = true;
                 foreach (Component c in g.components) c.destroyed = true;
             }
             coroutines.RemoveAll(c => c.owner.destroyed);
         }
-
-        static IEnumerable<GameObject> Subtree(GameObject g) => new[] { g }.Concat(g.transform.children.SelectMany(c => Subtree(c.gameObject)));
 
         // An exception from Update, a timer or a coroutine is logged and the loop goes on, as in Unity's player.
         static void Run(Action a)
