@@ -110,8 +110,6 @@ namespace UnityEngine
             return t;
         }
 
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (parent != null) parent.children.Remove(this); else EngineLoop.roots.Remove(gameObject);
@@ -120,10 +118,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
+    public class Behaviour : Component { }
 
     public class YieldInstruction { }
     public class WaitForEndOfFrame : YieldInstruction { }
