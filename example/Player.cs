@@ -173,15 +173,21 @@ public class Player
         }
         foreach (GameObject w in EngineLoop.All().Where(g => Windows.Contains(g.name) && g.activeInHierarchy).ToList())
         {
-            lines.Add("window " + w.name + ": " + string.Join(", ", EngineLoop.All().Where(g => g.activeInHierarchy && g.transform.parent != null && IsIn(g, w)).Select(Describe).Where(d => d != null)));
+            lines.Add("window " + w.name + ": " + string.Join(", ", Below(w.transform).Select(Describe).Where(d => d != null)));
         }
         return string.Join("\n", lines);
     }
 
-    static bool IsIn(GameObject g, GameObject w)
+    // The active objects below t, parents before children.
+    static IEnumerable<GameObject> Below(Transform t)
     {
-        for (Transform t = g.transform.parent; t != null; t = t.parent) if (t.gameObject == w) return true;
-        return false;
+        for (int i = 0; i < t.childCount; i++)
+        {
+            GameObject g = t.GetChild(i).gameObject;
+            if (!g.activeSelf) continue;
+            yield return g;
+            foreach (GameObject c in Below(g.transform)) yield return c;
+        }
     }
 
     static string Describe(GameObject g)
