@@ -75,7 +75,7 @@ public class Player
             {
                 go.AddComponent(type == "ImageLoad" ? typeof(ImageLoad) : type == "EventTrigger" ? typeof(EventTrigger) : typeof(Text).Assembly.GetType("UnityEngine.UI." + type));
             }
-            go.SetActive(!path.EndsWith("Prefab") && !Windows.Contains(go.name));
+            go.SetActive(!path.EndsWith("Prefab") && !Windows.Contains(go.name) && go.name != "Selected" && go.name != "Selection");
             objects[path] = go;
         }
         GameObject patcher = new GameObject("Patcher");
@@ -102,7 +102,6 @@ public class Player
         string now = Show();
         foreach (string line in now.Split('\n').Except(shown.Split('\n')).Where(l => l != "")) Print(line);
         shown = now;
-        if (EngineLoop.quitRequested) PlayerPrefs.Save();
     }
 
     void Print(string line)
@@ -231,6 +230,7 @@ public class Player
             }
             Thread.Sleep(Math.Max(0, (int)(1000.0 / Math.Max(1, Application.targetFrameRate) - (watch.Elapsed.TotalSeconds - now) * 1000)));
         }
+        PlayerPrefs.Save();
         return 0;
     }
 }

@@ -84,6 +84,7 @@ public class ManifestListTests
             l.Do("call ManifestMenuClicked");
             l.Frames(1);
             Assert.Equal("Second", l.player.Text("ManifestMenuContent/1/TextButton"));
+            Assert.All(new[] { "0", "1" }, i => Assert.False(l.player.Find("ManifestMenuContent/" + i + "/Selected").activeSelf));
             l.Do("enter ManifestMenuContent/1");
             Assert.True(l.player.Find("ManifestMenuContent/1/Selected").activeSelf);
             l.Do("exit ManifestMenuContent/1");
