@@ -42,7 +42,7 @@ namespace UnityEngine
             }
         }
 
-        // Ends the player after the frame; the preferences are saved.
+        // Ends the player after the frame; the player saves the preferences as its loop ends.
         public static void Quit() => EngineLoop.quitRequested = true;
 
         public static void OpenURL(string url)

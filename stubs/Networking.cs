@@ -35,7 +35,7 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         public bool isDone => done;
 
-        // Empty on success; set on a connection failure or an HTTP status of 400 and up.
+        // Null on success; set on a connection failure or an HTTP status of 400 and up.
         public string error => failure;
         public float downloadProgress => done ? 1f : total > 0 ? (float)Interlocked.Read(ref received) / total : 0f;
 
