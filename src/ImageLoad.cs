@@ -4,7 +4,7 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 
 // Loads a launcher entry's icon onto the Image beside it: fetchImage sends the request, Update puts the
-// picture on once the request is done.
+// picture on once the request is done and then disposes of the request.
 public class ImageLoad : MonoBehaviour
 {
     public bool complete = false;
@@ -31,6 +31,7 @@ public class ImageLoad : MonoBehaviour
                 GetComponent<Image>().sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             }
         }
+        image_request.Dispose();
         complete = true;
     }
 }

@@ -24,7 +24,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         HttpWebRequest request;
         volatile bool done;
@@ -56,6 +56,13 @@ namespace UnityEngine.Networking
         {
             new Thread(Fetch) { IsBackground = true }.Start();
             return new UnityWebRequestAsyncOperation { done = () => done };
+        }
+
+        // Aborts a fetch still running and lets go of the downloaded data.
+        public void Dispose()
+        {
+            request.Abort();
+            downloadHandler.data = new byte[0];
         }
 
         void Fetch()
